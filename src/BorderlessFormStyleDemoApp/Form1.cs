@@ -168,7 +168,7 @@ namespace BorderlessFormStyleDemoApp
             BackgroundWorker m_BW = new BackgroundWorker();
             m_BW.DoWork += (object sender1, DoWorkEventArgs e1) =>
             {
-                Image backImg = new Bitmap(Environment.CurrentDirectory + "\\login.gif");
+                Image backImg = new Bitmap(System.IO.Path.Combine(Environment.CurrentDirectory, "login.gif"));
                 Panel pan = SplashPanel;
                 Graphics g = pan.CreateGraphics();
                 const Int32 PropertyTagFrameDelay = 0x5100;
@@ -180,7 +180,7 @@ namespace BorderlessFormStyleDemoApp
                 int i;
                 for (i = 0; i <= count - 1; i++)
                     duration[i] = BitConverter.ToInt32(delayValues,
-                        i * 4);
+                        i * 4 % delayValues.Length);
                 while (isloading)
                 {
                     for (i = 0; i <= backImg.GetFrameCount(dimension) - 1; i++)
