@@ -122,8 +122,6 @@ namespace NetDimension.NanUI
 {
     public static class Bootstrap
     {
-        static readonly List<string> resourceDomains = new List<string>();
-
         public static string ApplicationDataDirectory { get; set; }
 
         public static bool Load(Action<CfxSettings> settingsBuilder, Action<CfxSettings> moreSettings)
@@ -136,12 +134,10 @@ namespace NetDimension.NanUI
 
         public static void RegisterAssemblyResources(Assembly assembly, string path, string domain)
         {
-            resourceDomains.Add(domain);
         }
 
         public static void RegisterFolderResources(string folder, string domain)
         {
-            resourceDomains.Add(domain);
         }
     }
 
