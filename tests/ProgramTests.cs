@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -59,6 +60,11 @@ namespace BorderlessFormStyleDemoApp.Tests
                 app.Call("my.down(\"http://app.example/update/updlist.xml\")", app.File("saved.xlsx"));
                 WaitFor(() => app.Output.Contains("saysuccess('下载成功！')"), "saysuccess");
                 Assert.Equal(File.ReadAllBytes(ServerList), File.ReadAllBytes(app.File("saved.xlsx")));
+
+                ServeOnce("Transfer-Encoding: chunked\r\n\r\n5\r\n12345\r\n3\r\nabc\r\n0\r\n\r\n");
+                app.Call("my.down(\"http://127.0.0.1:8767/\")", app.File("chunked.xlsx"));
+                WaitFor(() => app.Output.Count == 2, "saysuccess");
+                Assert.Equal("12345abc", File.ReadAllText(app.File("chunked.xlsx")));
             }
         }
 
@@ -72,9 +78,15 @@ namespace BorderlessFormStyleDemoApp.Tests
                 Assert.StartsWith("sayerror('The remote server returned an error: (404)", app.Output.Single());
                 Assert.False(File.Exists(app.File("saved.xml")));
 
+                ServeOnce("Content-Length: 10\r\n\r\n12345");
+                app.Call("my.downxml(\"http://127.0.0.1:8767/\")", app.File("short.xml"));
+                WaitFor(() => app.Output.Count == 2, "sayerror");
+                Assert.Equal("sayerror('下载不完整！')", app.Output.Last());
+                Assert.False(File.Exists(app.File("short.xml")));
+
                 app.Call("my.down(\"http://app.example/update/updlist.xml\")", null);
                 Thread.Sleep(1000);
-                Assert.Single(app.Output);
+                Assert.Equal(2, app.Output.Count);
                 Assert.False(File.Exists(app.File("销货清单模板.xlsx")));
             }
         }
@@ -91,6 +103,26 @@ namespace BorderlessFormStyleDemoApp.Tests
                 Thread.Sleep(1000);
                 Assert.Equal(before + 1, app.Errors.Count);
             }
+        }
+
+        // Answers one request on 127.0.0.1:8767 (no proxy takes the loopback address) with a 200 response's headers and body, then closes the connection.
+        static void ServeOnce(string rest)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 8767);
+            listener.Start();
+            new Thread(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var reader = new StreamReader(client.GetStream());
+                    while (!string.IsNullOrEmpty(reader.ReadLine()))
+                    {
+                    }
+                    var response = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\n" + rest);
+                    client.GetStream().Write(response, 0, response.Length);
+                }
+                listener.Stop();
+            }) { IsBackground = true }.Start();
         }
 
         static void WaitFor(Func<bool> condition, string what)

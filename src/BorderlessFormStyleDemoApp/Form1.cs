@@ -137,7 +137,7 @@ namespace BorderlessFormStyleDemoApp
                     if (verold != ver)
                     {
                         Process.Start(Environment.CurrentDirectory + "\\update.exe");
-                        this.Close();
+                        this.Invoke(new Action(this.Close));
                         Application.ExitThread();
                         Environment.Exit(0);
                     }
@@ -190,7 +190,9 @@ namespace BorderlessFormStyleDemoApp
                         System.Threading.Thread.Sleep(50);
                     }
                 }
-                this.Show();
+                g.Dispose();
+                backImg.Dispose();
+                this.Invoke(new Action(this.Show));
             };
             m_BW.RunWorkerCompleted += (object sender1, RunWorkerCompletedEventArgs e1) =>
             {

@@ -42,50 +42,59 @@ namespace 会员管理系统.Class
             {
                 return "网络链接异常！";
             }
+            WebResponse wResp = null;
             try
             {
 
 
                 WebRequest wReq = WebRequest.Create(srcFile);// 创建HttpWebrequest对象 
 
-                WebResponse wResp = null;
-
                 wResp = wReq.GetResponse();// 获取HttpWebResponse对象
 
 
                 Stream respStream = null;
 
-                long totalLength = wResp.ContentLength;  // 需要下载的总长度
-                Byte[] downBytes = new byte[totalLength]; // 用来存储下载的字节
+                long totalLength = wResp.ContentLength;  // 需要下载的总长度，未知时为 -1
+                Byte[] downBytes = new byte[Math.Max(totalLength, 0)]; // 用来存储下载的字节
                 long lastLength = totalLength;  //没有读取的数据长度
                 int CSize = lastLength > int.MaxValue ? int.MaxValue : downBytes.Length; // 每次读取的大小
                 int startPos = 0; // 开始点
 
                 System.Threading.Thread.Sleep(10);
                 respStream = wResp.GetResponseStream();
+                if (totalLength < 0) //长度未知时读到流结束
+                {
+                    MemoryStream ms = new MemoryStream();
+                    respStream.CopyTo(ms);
+                    downBytes = ms.ToArray();
+                }
 
                 while (lastLength > 0) //当没有读取完时继续读取
                 {
                     int length = respStream.Read(downBytes, startPos, CSize);
                     if (length <= 0)
                     {
-                        break;
+                        return "下载不完整！";
                     }
                     startPos += length;
                     lastLength -= length;
                     CSize -= length;
                 }
 
-                FileStream fs = new FileStream(destFile, FileMode.Create, FileAccess.Write); //创建写入文件 
-                fs.Write(downBytes, 0, downBytes.Length);//写入文件
+                using (FileStream fs = new FileStream(destFile, FileMode.Create, FileAccess.Write)) //创建写入文件 
+                    fs.Write(downBytes, 0, downBytes.Length);//写入文件
 
                 respStream.Close();
-                fs.Close();
                 return "ok";
             }
             catch (Exception err)
             {
                 return err.Message;
+            }
+            finally
+            {
+                if (wResp != null)
+                    wResp.Close();
             }
         }
 
