@@ -20,7 +20,7 @@ namespace BorderlessFormStyleDemoApp
         /// Initializes a new instance of the <see cref="Form1" /> class.
         /// </summary>
         public Form1()
-            : base(@"http://app.example?p=" + DateTime.Now.ToString("yyyMMddHHmmss") + "")
+            : base(@"http://app.example?p=" + DateTime.Now.ToString("yyyyMMddHHmmss"))
         {
 
             InitializeComponent();
@@ -61,7 +61,7 @@ namespace BorderlessFormStyleDemoApp
                     catch (Exception err)//抛出异常
                     {
 
-                        this.ExecuteJavascript("sayerror('" + EscapeJs(err.Message.ToString()) + "')");
+                        this.ExecuteJavascript("sayerror('" + EscapeJs(err.Message) + "')");
                     }
 
                 }
@@ -89,7 +89,7 @@ namespace BorderlessFormStyleDemoApp
                     catch (Exception err)//抛出异常
                     {
 
-                        this.ExecuteJavascript("sayerror('" + EscapeJs(err.Message.ToString()) + "')");
+                        this.ExecuteJavascript("sayerror('" + EscapeJs(err.Message) + "')");
                     }
 
                 }
@@ -169,8 +169,7 @@ namespace BorderlessFormStyleDemoApp
             m_BW.DoWork += (object sender1, DoWorkEventArgs e1) =>
             {
                 Image backImg = new Bitmap(System.IO.Path.Combine(Environment.CurrentDirectory, "login.gif"));
-                Panel pan = SplashPanel;
-                Graphics g = pan.CreateGraphics();
+                Graphics g = SplashPanel.CreateGraphics();
                 const Int32 PropertyTagFrameDelay = 0x5100;
                 System.Drawing.Imaging.PropertyItem propItem = backImg.GetPropertyItem(PropertyTagFrameDelay);
                 byte[] delayValues = propItem.Value;
